@@ -36,7 +36,8 @@ while (true)
                     var documents = new List<BsonDocument>();
                     for (at = Array.IndexOf(body, (byte)0, at + 5) + 1; at < end; at += BitConverter.ToInt32(body, at))
                         documents.Add(Read(at));
-                    collections[key] = [.. collection, .. documents];
+                    collection.AddRange(documents);
+                    collections[key] = collection;
                     reply["n"] = documents.Count;
                 }
                 if (name == "find")
