@@ -38,7 +38,7 @@ namespace Dalrimex.Audit.Targets.MongoDb
                     {
                         // TimeSpan values are stored as their string form, such as "01:30:00",
                         // instead of going through BsonValue.Create.
-                        changedProperties.Add(property.Name.ToString(),
+                        changedProperties.Add(property.Name,
                             new BsonDocument()
                                 .Add("NewData", property.NewData is TimeSpan ? property.NewData.ToString() : BsonValue.Create(property.NewData))
                                 .Add("OldData", property.OldData is TimeSpan ? property.OldData.ToString() : BsonValue.Create(property.OldData))
@@ -49,7 +49,7 @@ namespace Dalrimex.Audit.Targets.MongoDb
                         var value = property.NewData is TimeSpan ? property.NewData.ToString() : BsonValue.Create(property.NewData);
                         // A repeated property name makes BsonDocument.Add throw, since duplicate
                         // names are not allowed by default.
-                        changedProperties.Add(property.Name.ToString(), value);
+                        changedProperties.Add(property.Name, value);
                     }
                 });
 
@@ -58,7 +58,7 @@ namespace Dalrimex.Audit.Targets.MongoDb
                 item.CustomProperties.ForEach(property =>
                 {
                     var value = property.Value is TimeSpan ? property.Value.ToString() : BsonValue.Create(property.Value);
-                    customProperties.Add(property.Name.ToString(), value);
+                    customProperties.Add(property.Name, value);
                 });
                 bsonItem["CustomProperties"] = customProperties;
 
